@@ -485,6 +485,7 @@ public partial class KrabbitSelect : MonoBehaviour {
 			for (int i=0; i<Max+1; i++) {
 				maxID = getMaxID();
 				StringBuilder inStr = new StringBuilder(256);
+				getMType(maxID, inStr);
 				string tmpStr = inStr.ToString();
 				if (tmpStr.Equals("KriaKid")) {
 					deleteKrabbit(maxID);

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class _aInit : MonoBehaviour {
+	public Texture2D tmpImage;
+	public bool isLoading = false;
+}

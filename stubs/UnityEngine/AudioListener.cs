@@ -1,0 +1,5 @@
+// Stand-in for Unity's AudioListener: no audio is played.
+namespace UnityEngine {
+	public class AudioListener : Behaviour {
+	}
+}

@@ -1,0 +1,4 @@
+// Stand-in for Unity's CameraClearFlags.
+namespace UnityEngine {
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's Font.
+namespace UnityEngine {
+	public class Font : Object {
+	}
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's Texture.
+namespace UnityEngine {
+	public class Texture : Object {
+	}
+}
