@@ -4,9 +4,8 @@ using UnityEngine;
 public class Scenes {
 
 	public static void build(string name) {
-		// blank placeholder models of the select screen
+		// blank placeholder model of the select screen
 		EngineLoop.prefab("_selectKrabbit/Kria", "Kria");
-		EngineLoop.prefab("_selectKrabbit/KriaKid", "KriaKid");
 
 		GameObject go = new GameObject("_PlayerSelect");
 		KrabbitSelect ks = (KrabbitSelect)go.AddComponent(typeof(KrabbitSelect));

@@ -14,6 +14,11 @@ public class RegistrationTests : GameTest {
 		// the registration prompt sends a registration
 		GameSpy.net.send("register|0123456789AB");
 		setField(ks, "registerSent", true);
+		// replies wait while an httpM object exists
+		ks.httpM = (httpMulti)new GameObject("http").AddComponent(typeof(httpMulti));
+		run(0.02f);
+		Assert.True((bool)field(ks, "registerSent"));
+		ks.httpM = null;
 		run(0.02f);
 		Assert.Equal("This serial is not valid.", field(ks, "reg_error"));
 		Assert.False(ls.Enabled);
