@@ -606,7 +606,7 @@ public class KWASEngine : MonoBehaviour {
 	/// </summary>
 	public void setAnimation(int meshIndex, int kafIndex, KE_ANIMATIONINDEX aniIndex, float blendStr, bool blendIt, int blendFrame)
 	{
-		if ( ( kafIndex < 0 ) || ( kafIndex > AnimInfo.Length - 1 ) )
+		if ( ( kafIndex < 0 ) || ( kafIndex > AnimInfo.Length - 1 ) || ( aniIndex == KE_ANIMATIONINDEX.KE_NONE ) )
 		{
 			return;
 		}
@@ -628,6 +628,7 @@ public class KWASEngine : MonoBehaviour {
 	
 	public bool hasAnimation(int kafIndex, KE_ANIMATIONINDEX aniIndex)
 	{
+		if ( aniIndex == KE_ANIMATIONINDEX.KE_NONE ) { return false; }
 		if ( AnimInfo [ kafIndex ].aniIndex [ (int)aniIndex ] == -1 )
 		{
 			string [] split = AniNames[(int)aniIndex].Split(new char[]{'.'});
@@ -699,10 +700,18 @@ public class KWASEngine : MonoBehaviour {
 
         /// <summary>
         /// Disabling the component clears the loaded clips but leaves the archive open. Only
-        /// quitting closes it as well.
+        /// quitting closes it as well. The cached clip indices are reset, so each clip is loaded
+        /// again when it is next asked for.
         /// </summary>
         void OnDisable() {
                 clearKAF();
+		if ( AnimInfo != null ) {
+			for ( int i = 0 ; i < AnimInfo.Length ; i++ ) {
+				for ( int j = 0 ; j < (int)KE_ANIMATIONINDEX.KE_MAXANIMATIONS ; j++ ) {
+					AnimInfo [ i ].aniIndex [ j ] = -1;
+				}
+			}
+		}
         }
 
         void OnApplicationQuit() {

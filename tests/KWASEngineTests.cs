@@ -33,6 +33,10 @@ public class KWASEngineTests : GameTest {
 		ke.enabled = false;
 		Assert.False(ke.AniMesh(meshType, meshIndex, IntPtr.Zero, IntPtr.Zero, ref frame, ref end));
 		Assert.Equal(meshType, ke.loadKMF(kria + "kria.kmf"));
+		// enabled again: the clip is loaded anew when it is asked for
+		ke.enabled = true;
+		ke.setAnimation(meshIndex, 0, root, 0, false, 0);
+		Assert.True(ke.AniMesh(meshType, meshIndex, IntPtr.Zero, IntPtr.Zero, ref frame, ref end));
 		EngineLoop.quit();
 		Assert.Equal(-1, ke.loadKMF(kria + "kria.kmf"));
 		// demo mode opens stuff_demo.kdf, which is not shipped
