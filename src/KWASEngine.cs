@@ -547,7 +547,7 @@ public class KWASEngine : MonoBehaviour {
                 if ( ( meshIndex < 0 ) || ( meshType < 0 ) ) {
                         return false;
                 }
-                bool x = false;
+                bool updated = false;
                 int[] currFrameNum = new int[1];
                 int[] endFrames = new int[1];
                 // One-element arrays are pinned so the native call can write the current and end
@@ -561,14 +561,14 @@ public class KWASEngine : MonoBehaviour {
                 // failure, the caller keeps its previous values.
                 if ( updateAni ( meshType, meshIndex, theTime, currFrame.AddrOfPinnedObject(), endFrameHandle.AddrOfPinnedObject(), vertHandle, normHandle ) > 0 )
                 {
-			x = true;
+			updated = true;
 			currentFrame = currFrameNum[0];
 			endFrame = endFrames[0];
                 }
                 currFrame.Free();
                 endFrameHandle.Free();
 
-                return x;
+                return updated;
         }
 		
 	/// <summary>
@@ -579,14 +579,14 @@ public class KWASEngine : MonoBehaviour {
 	{
                 int[] currFrameNum = new int[1];
                 int[] endFrames = new int[1];
-		bool x = false;
+		bool updated = false;
                 GCHandle currFrame = GCHandle.Alloc(currFrameNum, GCHandleType.Pinned);
                 GCHandle endFrameHandle = GCHandle.Alloc(endFrames, GCHandleType.Pinned);
 
 		float theTime = Time.time * 1000f;
 		theTime += inTime * 1000f;
                 if ( updateAni ( meshType, meshIndex, theTime, currFrame.AddrOfPinnedObject(), endFrameHandle.AddrOfPinnedObject(), vertHandle, normHandle ) > 0 ) { 
-			x = true;
+			updated = true;
                 }
                 currFrame.Free();
                 endFrameHandle.Free();
@@ -595,7 +595,7 @@ public class KWASEngine : MonoBehaviour {
 		// zero, so the caller gets 0 unless the native side filled them.
 		currentFrame = currFrameNum[0];
 		endFrame = endFrames[0];
-                return x;
+                return updated;
         }
 		
 
@@ -676,7 +676,7 @@ public class KWASEngine : MonoBehaviour {
                 if (useDBFS) {
 			KrabbitSelect KS = null;
 			if ( GameObject.Find ( "_PlayerSelect" ) ) {
-				KS = (KrabbitSelect)GameObject.Find("_PlayerSelect").GetComponent<KrabbitSelect>();
+				KS = GameObject.Find("_PlayerSelect").GetComponent<KrabbitSelect>();
 			}
 			if ( KS && KS.isDemoMode ) {
 				openDBFS("stuff_demo.kdf");
@@ -801,7 +801,7 @@ public class KWASEngine : MonoBehaviour {
 			AnimInfo [ foundIt ].kafpath = kafpath;
 			
 			// make array of ints
-			AnimInfo [ foundIt ].aniIndex = new int[98];
+			AnimInfo [ foundIt ].aniIndex = new int[(int)KE_ANIMATIONINDEX.KE_MAXANIMATIONS];
 			
 			// The loop bound comes from the enum, so the enum, AniNames and this table must stay
 			// the same length and in the same order. A slot holds -1 for "not tried yet", -2 for
