@@ -28,10 +28,10 @@ public partial class KrabbitSelect : MonoBehaviour {
 		if ((henchManClone) && (henchieIsControlled) && (!lastHenchieControlled)) {
 			henchmanKC.setControllable(true);
 			
-			KrabbitControls playerkc = (KrabbitControls)getCurrentKrabbit(0).GetComponent(typeof(KrabbitControls));;
+			KrabbitControls playerkc = (KrabbitControls)getCurrentKrabbit(0).GetComponent(typeof(KrabbitControls));
 			playerkc.setControllable(false);
 			
-			KrabbitCamera playerCam = (KrabbitCamera)GameObject.Find("Player_Camera").GetComponent(typeof(KrabbitCamera));;;
+			KrabbitCamera playerCam = (KrabbitCamera)GameObject.Find("Player_Camera").GetComponent(typeof(KrabbitCamera));
 			playerCam.setTarget(henchManClone.transform);
 			FadeoutLineOfSight fol = (FadeoutLineOfSight)playerCam.gameObject.GetComponent(typeof(FadeoutLineOfSight));
 			fol.setTarget(henchManClone.transform);
@@ -63,7 +63,7 @@ public partial class KrabbitSelect : MonoBehaviour {
 		} else if ((henchManClone) && (!henchieIsControlled) && (lastHenchieControlled)) {
 			henchmanKC.setControllable(false);
 			
-			KrabbitControls playerkc = (KrabbitControls)getCurrentKrabbit(0).GetComponent(typeof(KrabbitControls));;
+			KrabbitControls playerkc = (KrabbitControls)getCurrentKrabbit(0).GetComponent(typeof(KrabbitControls));
 			playerkc.setControllable(true);
 			
 			KrabbitCamera playerCam = (KrabbitCamera)GameObject.Find("Player_Camera").GetComponent(typeof(KrabbitCamera));
@@ -209,8 +209,7 @@ public partial class KrabbitSelect : MonoBehaviour {
 				// 32768 is 1 << 15, so an existing henchman camera renders only layer 15, the
 				// layer the clone is moved to below; clearing only depth draws it over the main
 				// view.
-				int cullMask = 32768;
-				getHenchmanCam().cullingMask = cullMask;
+				getHenchmanCam().cullingMask = 32768;
 				getHenchmanCam().clearFlags = CameraClearFlags.Depth;
 			}
 			
@@ -625,7 +624,7 @@ public partial class KrabbitSelect : MonoBehaviour {
 		setXPID(0, true);
 		
 		// Only the full-game select keeps this object and the HTTP object across scene loads.
-		if ((!subMenuNewKrabbit) && (!isDemoMode) && (!isIntro) && (!isTutorial) && (!subMenuNewKrabbit)) {
+		if ((!subMenuNewKrabbit) && (!isDemoMode) && (!isIntro) && (!isTutorial)) {
 			DontDestroyOnLoad(this);
 			if (_httpObject != null) {
 				DontDestroyOnLoad(_httpObject); 
@@ -774,12 +773,12 @@ public partial class KrabbitSelect : MonoBehaviour {
 					int[] Surfaces = new int[Max];
 					
 					//free memory at the calling side
-					GCHandle colWrap = GCHandle.Alloc(Surfaces, GCHandleType.Pinned);
-					GCHandle posWrap = GCHandle.Alloc(colours, GCHandleType.Pinned);
+					GCHandle surfWrap = GCHandle.Alloc(Surfaces, GCHandleType.Pinned);
+					GCHandle colWrap = GCHandle.Alloc(colours, GCHandleType.Pinned);
 					
-					getSurfaces(ID, colWrap.AddrOfPinnedObject(), posWrap.AddrOfPinnedObject());
-					posWrap.Free();
+					getSurfaces(ID, surfWrap.AddrOfPinnedObject(), colWrap.AddrOfPinnedObject());
 					colWrap.Free();
+					surfWrap.Free();
 					
 					CE.storeSurfaceColours(modelType, Max, Surfaces, colours);
 					
@@ -796,17 +795,17 @@ public partial class KrabbitSelect : MonoBehaviour {
 				if (Max > 0) {
 					ColourEngine CE = (ColourEngine)mainPlayer[0].krabbit.GetComponent(typeof(ColourEngine));
 					Vector3[] sizes = new Vector3[Max];
-					int[] Sizes = new int[Max];
+					int[] Surfaces = new int[Max];
 					
 					//free memory at the calling side
-					GCHandle colWrap = GCHandle.Alloc(Sizes, GCHandleType.Pinned);
-					GCHandle posWrap = GCHandle.Alloc(sizes, GCHandleType.Pinned);
+					GCHandle surfWrap = GCHandle.Alloc(Surfaces, GCHandleType.Pinned);
+					GCHandle sizeWrap = GCHandle.Alloc(sizes, GCHandleType.Pinned);
 					
-					getSizes(ID, colWrap.AddrOfPinnedObject(), posWrap.AddrOfPinnedObject());
-					posWrap.Free();
-					colWrap.Free();
+					getSizes(ID, surfWrap.AddrOfPinnedObject(), sizeWrap.AddrOfPinnedObject());
+					sizeWrap.Free();
+					surfWrap.Free();
 					
-					CE.storeSurfaceSizes(modelType, Max, Sizes, sizes);
+					CE.storeSurfaceSizes(modelType, Max, Surfaces, sizes);
 					
 					yRot = 180;
 				}								
